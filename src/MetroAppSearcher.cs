@@ -168,23 +168,27 @@ namespace MetroLibrary
             string launchCode = null;
             try
             {
-                RegistryKey key = Registry.ClassesRoot.OpenSubKey(string.Format("ActivatableClasses\\Package\\{0}\\Server\\", package.Id.FullName));
-                if (key != null)
+                using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(string.Format("ActivatableClasses\\Package\\{0}\\Server\\", package.Id.FullName)))
                 {
-                    string[] subkeyNames = key.GetSubKeyNames();
-                    // The first server subkey in registry enumeration order with a non-empty
-                    // AppUserModelId wins.
-                    foreach (string subkeyName in subkeyNames)
+                    if (key != null)
                     {
-                        // A subkey removed after enumeration leaves serverKey null; the exception
-                        // that follows lands in the catch below, and null is returned.
-                        RegistryKey serverKey = key.OpenSubKey(subkeyName);
-                        // A missing value defaults to "", so ToString is never called on null.
-                        string aumid = serverKey.GetValue("AppUserModelId", "").ToString();
-                        if (!string.IsNullOrEmpty(aumid))
+                        string[] subkeyNames = key.GetSubKeyNames();
+                        // The first server subkey in registry enumeration order with a non-empty
+                        // AppUserModelId wins.
+                        foreach (string subkeyName in subkeyNames)
                         {
-                            launchCode = aumid;
-                            break;
+                            // A subkey removed after enumeration leaves serverKey null; the exception
+                            // that follows lands in the catch below, and null is returned.
+                            using (RegistryKey serverKey = key.OpenSubKey(subkeyName))
+                            {
+                                // A missing value defaults to "", so ToString is never called on null.
+                                string aumid = serverKey.GetValue("AppUserModelId", "").ToString();
+                                if (!string.IsNullOrEmpty(aumid))
+                                {
+                                    launchCode = aumid;
+                                    break;
+                                }
+                            }
                         }
                     }
                 }
