@@ -102,7 +102,6 @@ namespace MetroLibrary
                     if (!string.IsNullOrEmpty(launchCode))
                     {
                         string dirPath = package.InstalledLocation.Path;
-                        string familyName = package.Id.FamilyName;
                         MetroInfo oInfo = GetMetroBaseInfo(dirPath);
                         oInfo.name = package.Id.Name;
                         if (string.IsNullOrEmpty(oInfo.fullName))
@@ -154,7 +153,6 @@ namespace MetroLibrary
             {
                 Console.WriteLine("{0}, {1}", pair.Key, pair.Value);
             }
-            int iCount = _appList.Count;
         }
         /// <summary>
         /// 获得应用的AppUserModelID的辅助方法
@@ -218,8 +216,6 @@ namespace MetroLibrary
             oInfo.entryPoint = "";
 
             
-            DirectoryInfo dictoryInfo = new DirectoryInfo(dirPath);
-
             string xmlpath = dirPath + "\\AppxManifest.xml";
             //创建一个XmlDocument对象
             XmlDocument xmldoc = new XmlDocument();
@@ -332,8 +328,6 @@ namespace MetroLibrary
         /// <returns></returns>
         private string GetDisplayName(string dirPath,string name)
         {
-            DirectoryInfo dictoryInfo = new DirectoryInfo(dirPath);
-
             string xmlpath = dirPath + "\\AppxManifest.xml";
             //创建一个XmlDocument对象
             XmlDocument xmldoc = new XmlDocument();
@@ -395,8 +389,6 @@ namespace MetroLibrary
         /// </summary>
         private string GetidName(string dirPath)
         {
-            DirectoryInfo dictoryInfo = new DirectoryInfo(dirPath);
-
             string xmlpath = dirPath + "\\AppxManifest.xml";
             //创建一个XmlDocument对象
             XmlDocument xmldoc = new XmlDocument();

@@ -50,8 +50,7 @@ namespace Windows.ApplicationModel
             Id = new PackageId
             {
                 Name = fields[0],
-                FullName = fullName,
-                FamilyName = fields[0] + "_" + fields[fields.Length - 1]
+                FullName = fullName
             };
             InstalledLocation = new StorageFolder { Path = dirPath };
         }
@@ -67,7 +66,6 @@ namespace Windows.ApplicationModel
     {
         public string Name { get; internal set; }
         public string FullName { get; internal set; }
-        public string FamilyName { get; internal set; }
     }
 }
 
