@@ -387,7 +387,7 @@ namespace MetroLibrary
         /// Returns the first non-empty Application Id in the manifest, or null; load failures
         /// propagate to the caller.
         /// </summary>
-        private string GetidName(string dirPath)
+        private string GetApplicationId(string dirPath)
         {
             string xmlpath = dirPath + "\\AppxManifest.xml";
             //创建一个XmlDocument对象
