@@ -4,7 +4,6 @@ using System.Linq;
 using Windows.Management.Deployment;
 using Microsoft.Win32;
 using Windows.ApplicationModel;
-using System.IO;
 using System.Xml;
 
 
